@@ -1,0 +1,11 @@
+using System;
+
+namespace BubblesGame.Mobile.Core.Exceptions
+{
+    public class ConnectionIssueException : Exception
+    {
+        public ConnectionIssueException() : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace BubblesGame.Mobile.Core.Games
+{
+    public struct AnimationFrame
+    {
+        public PlayPoint[] Points { get; set; }
+
+        public int TimeRate { get; set; }
+    }
+}

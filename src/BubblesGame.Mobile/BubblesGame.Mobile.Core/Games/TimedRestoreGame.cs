@@ -1,0 +1,217 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using BubblesGame.Mobile.Core.Helpers;
+using BubblesGame.Mobile.Core.Services.Interfaces;
+using Xamarin.Forms;
+
+namespace BubblesGame.Mobile.Core.Games
+{
+    public class TimedRestoreGame : BaseGame
+    {
+        protected const int SuperPlayPointState = -1;
+
+        private readonly List<PlayPointStates> _pointStateVariants = new List<PlayPointStates>
+        {
+            PlayPointStates.Bursted, PlayPointStates.Bursted2
+        };
+
+        private readonly List<Sounds> _pointSoundVariants = new List<Sounds>
+        {
+            Sounds.Bursted, Sounds.Bursted2
+        };
+
+        private readonly List<Background> _sceneBgVariants = new List<Background>
+        {
+            Background.Blue,
+            Background.Green,
+            Background.Red,
+            Background.Yellow
+        };
+
+        private Background _previousSceneColor;
+
+        public override int Id => 3;
+
+        public override string Name => _localizeService.Translate("GameTimedRestoreName");
+
+        public override string Description => _localizeService.Translate("GameTimedRestoreDescription");
+
+        public override string Icon => "resource://BubblesGame.Mobile.Core.Resources.Images.timed-restore.svg";
+
+        public override Color IconBackground => Color.FromHex("#00C4AB");
+
+        public override Background DefaultSceneColor => Background.Purple;
+
+        public TimedRestoreGame(ILocalizeService localizeService) : base(localizeService)
+        {
+            _previousSceneColor = DefaultSceneColor;
+        }
+
+        public override void PlayerPlay(int x, int y)
+        {
+            if (_playground[x, y] == (int) PlayPointStates.Played)
+                return;
+
+            var targetHints = false;
+            if (_playground[x, y] == SuperPlayPointState)
+            {
+                _score += _random.Next(1, 10);
+                targetHints = true;
+            }
+
+            _playground[x, y] = (int) PlayPointStates.Played;
+            _score++;
+
+            var args = new PlaygroundUpdateArgs
+            {
+                Points = new[]
+                {
+                    new PlayPoint
+                    {
+                        X = x,
+                        Y = y,
+                        State = targetHints ? PlayPointStates.BlueBursted : GetRandomItemFromList(_pointStateVariants)
+                    }
+                },
+                ScoreResult = new ScoreResult
+                {
+                    Score = _score
+                },
+                Vibration = targetHints ? Vibrations.PlayerMistake : Vibrations.PlayerRightChoice,
+                Sound = targetHints ? Sounds.Bursted3 : GetRandomItemFromList(_pointSoundVariants),
+            };
+
+            RunPlaygroundUpdate(args);
+
+            Task.Run(async () =>
+            {
+                await Task.Delay(1000);
+                _playground[x, y] = (int) PlayPointStates.Empty;
+
+                var actionArgs = new PlaygroundUpdateArgs
+                {
+                    Points = new[]
+                    {
+                        new PlayPoint
+                        {
+                            X = x,
+                            Y = y,
+                            State = PlayPointStates.New
+                        }
+                    }
+                };
+
+                RunPlaygroundUpdate(actionArgs);
+            });
+        }
+
+        private bool IsGameOver() => _timerSeconds <= 0;
+
+        public override async Task<AnimationFrame[]> LoadStartAnimationAsync(int h, int v)
+        {
+            return GetExplosionAnimation(h, v, DefaultSceneColor, Background.Red);
+        }
+
+        public override async Task StartNewGameAsync(int h, int v)
+        {
+            IsStarted = true;
+
+            _h = h;
+            _v = v;
+
+            _playground = new int[_h, _v];
+            _score = 0;
+            _timerSeconds = 45;
+            _round = 1;
+
+            var points = GetNewPlayground(_h, _v);
+
+            for (int i = 0; i < _random.Next(1, 3); i++)
+            {
+                var randomIndex = _random.Next(0, points.Length);
+                points[randomIndex].State = PlayPointStates.BlueNew;
+                _playground[points[randomIndex].X, points[randomIndex].Y] = SuperPlayPointState;
+            }
+
+            RunPlaygroundUpdate(new PlaygroundUpdateArgs
+            {
+                Points = points,
+                ScoreResult = new ScoreResult { Score = _score },
+                Sound = Sounds.NewGame
+            });
+            RunTimerUpdate(new TimerArgs { TotalSeconds = _timerSeconds, });
+
+            StartTimer();
+        }
+
+        private void StartTimer()
+        {
+            if (_isPlaying)
+                return;
+
+            if (IsStarted)
+            {
+                StartTimer(new TimeSpan(0, 0, 1), OnTimerTick);
+                _isPlaying = true;
+            }
+        }
+
+        private void StopTimer()
+        {
+            _isPlaying = false;
+        }
+
+        private bool OnTimerTick()
+        {
+            if (!_isPlaying)
+                return _isPlaying;
+
+            _timerSeconds--;
+
+            RunTimerUpdate(new TimerArgs
+            {
+                TotalSeconds = _timerSeconds,
+                IsRoundFinishSoon = _timerSeconds < 9
+            });
+
+            if (IsGameOver())
+            {
+                RunRoundFinished(new RoundFinishedArgs
+                {
+                    Round = _round,
+                    ScoreResult = new ScoreResult { Score = _score },
+                    TotalSeconds = _timerSeconds,
+                    IsGameOver = true,
+                    Sound = Sounds.GameOver,
+                });
+
+                StopGame();
+            }
+
+            return _isPlaying;
+        }
+
+        public override void PauseGame()
+        {
+            if (!IsStarted)
+                return;
+
+            StopTimer();
+        }
+
+        public override void StopGame()
+        {
+            IsStarted = false;
+            StopTimer();
+        }
+
+        public override void ResumeGame()
+        {
+            if (!IsStarted)
+                return;
+
+            StartTimer();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace BubblesGame.Mobile.Core.Services.Interfaces
+{
+    public static class NotificationIds
+    {
+       public static int UnhandledExceptionId;
+    }
+}
