@@ -1,5 +1,3 @@
-using BubblesGame.Mobile.Core.Models;
-using BubblesGame.Mobile.Core.Presentation.MenuItems;
 using BubblesGame.Mobile.Core.Services;
 using MvvmCross;
 using MvvmCross.Forms.Presenters.Attributes;

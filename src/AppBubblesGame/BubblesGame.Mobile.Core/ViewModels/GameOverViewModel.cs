@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static BubblesGame.Mobile.Core.ViewModels.Navigation.ViewModelNavigation;
+using BubblesGame.Mobile.Core.ViewModels.Navigation.ViewModelNavigation;
 
 namespace BubblesGame.Mobile.Core.ViewModels
 {

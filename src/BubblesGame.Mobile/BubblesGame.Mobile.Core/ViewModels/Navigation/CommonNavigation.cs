@@ -3,6 +3,7 @@ using System.Windows.Input;
 using BubblesGame.Mobile.Core.Helpers;
 using BubblesGame.Mobile.Core.Services;
 using BubblesGame.Mobile.Core.Services.Interfaces;
+using BubblesGame.Mobile.Core.ViewModels.Navigation.ViewModelNavigation;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using Xamarin.Essentials;

@@ -1,0 +1,8 @@
+namespace BubblesGame.Mobile.Core.CustomControls
+{
+    public enum AdSizes
+    {
+        Banner = 0,
+        SmartBannerPortrait
+    }
+}

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace BubblesGame.Mobile.Core.CustomControls
+{
+    public class TransparentFrame : Frame
+    {
+        public TransparentFrame() : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace BubblesGame.Mobile.Core.Games
+{
+    public enum Vibrations
+    {
+        None = 0,
+        Touch,
+        Long,
+        PlayerRightChoice,
+        PlayerMistake
+    }
+}

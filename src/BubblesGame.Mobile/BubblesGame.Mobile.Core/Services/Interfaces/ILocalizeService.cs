@@ -1,0 +1,9 @@
+using System.Globalization;
+
+namespace BubblesGame.Mobile.Core.Services.Interfaces
+{
+    public interface ILocalizeService
+    {
+        CultureInfo CurrentUICultureInfo { get; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace BubblesGame.Mobile.Core.Services.Interfaces
+{
+    public interface INotificationManager
+    {
+        Task<bool> RequestAuthorizationAsync();
+
+        void OpenNotificationSettings();
+    }
+}

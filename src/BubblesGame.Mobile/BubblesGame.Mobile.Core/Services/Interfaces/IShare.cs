@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+
+namespace BubblesGame.Mobile.Core.Services.Interfaces
+{
+    public interface IShare
+    {
+        Task ShareRequestAsync(ShareTextRequest shareTextRequest);
+    }
+}

@@ -1,0 +1,7 @@
+namespace BubblesGame.Mobile.Core.ViewModels.Interfaces
+{
+    public interface IBackButtonViewModel
+    {
+        bool OnBackButtonPressed();
+    }
+}
