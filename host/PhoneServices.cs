@@ -5,6 +5,7 @@ using BubblesGame.Mobile.Core.Services.Interfaces;
 using BubblesGame.Mobile.Core.Services.Interfaces.Ads;
 using MvvmCross.Logging;
 using Xamarin.Essentials;
+using Xamarin.Forms;
 
 namespace BubblesGame.Host
 {
@@ -38,19 +39,23 @@ namespace BubblesGame.Host
         public void OpenNotificationSettings() => Console.WriteLine("[notifications] settings opened");
     }
 
-    // Shows no real ad: a rewarded ad earns 0.
+    // Shows no real ad, but an ad holds the screen for a moment, as on the phone: three timer periods (a test that
+    // shortens the timers shortens it too). A rewarded ad earns 0.
     public class FullScreenAdManager : IFullScreenAdManager
     {
-        public Task<int> ShowAdRewardedAsync()
+        private static Task Showing() => Task.Delay(TimeSpan.FromSeconds(3 * Device.TimerScale));
+
+        public async Task<int> ShowAdRewardedAsync()
         {
             Console.WriteLine("[ad] rewarded ad shown, reward 0");
-            return Task.FromResult(0);
+            await Showing();
+            return 0;
         }
 
-        public Task ShowAdInterstitialAsync()
+        public async Task ShowAdInterstitialAsync()
         {
             Console.WriteLine("[ad] interstitial shown");
-            return Task.CompletedTask;
+            await Showing();
         }
     }
 

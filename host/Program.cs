@@ -6,9 +6,10 @@ namespace BubblesGame.Host
 {
     public static class Program
     {
-        public static void Main()
+        // An argument is the app link that opens the app.
+        public static void Main(string[] args)
         {
-            var screen = new Screen(Setup.Start());
+            var screen = new Screen(Setup.Start(args.Length > 0 ? new Uri(args[0]) : null));
             Console.WriteLine(screen.Settle());
             Console.WriteLine("Commands: tap N | tap TEXT | bubble X Y | back | menu | resume | link URL | quit (an empty line shows the page again)");
             string line;

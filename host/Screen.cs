@@ -21,6 +21,7 @@ namespace BubblesGame.Host
     {
         private readonly FormsApp _app;
         private List<View> _tappables = new List<View>();
+        private readonly HashSet<FastWebView> _webViews = new HashSet<FastWebView>();
 
         public Screen(FormsApp app)
         {
@@ -173,7 +174,18 @@ namespace BubblesGame.Host
             }
             foreach (var child in page.LogicalChildren.Where(c => c != titleView))
                 Walk(child, text);
+            foreach (var web in Descendants(page).OfType<FastWebView>().ToList())
+                ShowWebView(web);
             return text.ToString();
+        }
+
+        // Plays the platform's web-view renderer, which tells a FastWebView the URL of each page it has loaded.
+        private void ShowWebView(FastWebView web)
+        {
+            if (!_webViews.Add(web))
+                return;
+            web.Navigated += (sender, e) => web.SendUrlChanged(e.Url);
+            web.SendUrlChanged((web.Source as UrlWebViewSource)?.Url);
         }
 
         private void Walk(Element element, StringBuilder text)
@@ -251,7 +263,7 @@ namespace BubblesGame.Host
             }
             var width = bubbles.Max(b => b.XOnScene) + 1;
             var height = bubbles.Max(b => b.YOnScene) + 1;
-            text.AppendLine($"board {width}x{height} (o bubble, * burst, R/r red, B/b blue, . none; second letter: background)");
+            text.AppendLine($"board {width}x{height} on {SceneOf(scene)} (o bubble, * burst, R/r red, B/b blue, . none; second letter: background)");
             for (var y = 0; y < height; y++)
             {
                 var row = new StringBuilder();
@@ -285,9 +297,15 @@ namespace BubblesGame.Host
 
         private static char BackgroundOf(BubbleView bubble)
         {
-            var background = Enum.GetValues(typeof(Background)).Cast<Background>()
-                .FirstOrDefault(b => b != Background.None && b != Background.Transparent && b.ToColor() == bubble.BackgroundColor);
+            var background = Named(bubble.BackgroundColor);
             return background == Background.None ? ' ' : background.ToString()[0];
         }
+
+        // The scene colour: the background of the page that the board is on.
+        private static Background SceneOf(Element element) =>
+            element == null ? Background.None : element is Page page ? Named(page.BackgroundColor) : SceneOf(element.Parent);
+
+        private static Background Named(Color color) => Enum.GetValues(typeof(Background)).Cast<Background>()
+            .FirstOrDefault(b => b != Background.None && b != Background.Transparent && b.ToColor() == color);
     }
 }

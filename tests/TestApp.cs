@@ -17,7 +17,7 @@ namespace BubblesGame.Tests
         private readonly StringWriter _printed = new StringWriter();
         private readonly TextWriter _console = Console.Out;
 
-        public TestApp(double timerScale = 1, Action<string> beforeStart = null)
+        public TestApp(double timerScale = 1, Action<string> beforeStart = null, Uri appLink = null)
         {
             var preferences = Path.Combine(Path.GetTempPath(), "bubbles-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(preferences);
@@ -26,7 +26,7 @@ namespace BubblesGame.Tests
             UserDialogs.Reset();
             Device.TimerScale = timerScale;
             Console.SetOut(TextWriter.Synchronized(_printed));
-            Screen = new Screen(Setup.Start());
+            Screen = new Screen(Setup.Start(appLink));
             Page = Screen.Settle();
         }
 

@@ -1,5 +1,6 @@
 // Stands in for MvvmCross.Base: IMvxJsonConverter (here on Newtonsoft.Json, as MvvmCross's Json plugin) and
-// IMvxMainThreadAsyncDispatcher (the console has one thread of UI: the action runs at once on the caller's thread).
+// IMvxMainThreadAsyncDispatcher (as MvvmCross.Forms, through Device.BeginInvokeOnMainThread: the action runs at once
+// on the caller's thread, one at a time).
 using System;
 using System.Threading.Tasks;
 using MvvmCross.Logging;
@@ -31,7 +32,7 @@ namespace MvvmCross.Base
         {
             try
             {
-                action();
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(action);
                 return Task.CompletedTask;
             }
             catch (Exception e) when (maskExceptions)

@@ -147,7 +147,12 @@ namespace Xamarin.Forms
             _listened.Clear();
         }
 
-        private void OnSourceChanged(object sender, PropertyChangedEventArgs e) => Apply();
+        // As in Forms, only a change of a property on the path (or of every property) applies the binding again.
+        private void OnSourceChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (string.IsNullOrEmpty(e.PropertyName) || Array.IndexOf((_binding.Path ?? "").Split('.'), e.PropertyName) >= 0)
+                Apply();
+        }
     }
 
     public abstract class BindableObject : INotifyPropertyChanged

@@ -1,5 +1,6 @@
-// Stand-in for Xamarin.Forms Device: the platform the host sets, the main thread (an action runs at once), real
-// timers, and opening a URI (printed). The host also sets the screen size that shown pages are laid out at.
+// Stand-in for Xamarin.Forms Device: the platform the host sets, the main thread (an action runs at once, one at a
+// time, as on the phone's one UI thread), real timers (their callbacks run as on the main thread), and opening a URI
+// (printed). The host also sets the screen size that shown pages are laid out at.
 using System;
 using System.Threading;
 
@@ -18,7 +19,13 @@ namespace Xamarin.Forms
         // A test may shorten every timer's period: the period is multiplied by this.
         public static double TimerScale { get; set; } = 1;
 
-        public static void BeginInvokeOnMainThread(Action action) => action();
+        private static readonly object MainThread = new object();
+
+        public static void BeginInvokeOnMainThread(Action action)
+        {
+            lock (MainThread)
+                action();
+        }
 
         public static void StartTimer(TimeSpan interval, Func<bool> callback)
         {
@@ -29,7 +36,8 @@ namespace Xamarin.Forms
                 bool again;
                 try
                 {
-                    again = callback();
+                    lock (MainThread)
+                        again = callback();
                 }
                 catch (Exception ex)
                 {

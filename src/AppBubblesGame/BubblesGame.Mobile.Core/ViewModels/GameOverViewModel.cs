@@ -163,12 +163,12 @@ namespace BubblesGame.Mobile.Core.ViewModels
                 if (parameter.ScoreResult.Score.Value > parameter.ScoreResult.Score2.Value)
                 {
                     Score = parameter.ScoreResult.Score.Value;
-                    IsRedWon = true;
+                    IsBlueWon = true;
                 }
                 else
                 {
                     Score = parameter.ScoreResult.Score2.Value;
-                    IsBlueWon = true;
+                    IsRedWon = true;
                 }
             }
             else

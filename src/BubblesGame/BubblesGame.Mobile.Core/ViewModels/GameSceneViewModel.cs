@@ -20,7 +20,7 @@ using BubblesGame.Mobile.Core.Helpers;
 using Nito.AsyncEx;
 using ViewModelNavigation = BubblesGame.Mobile.Core.ViewModels.Navigation.ViewModelNavigation;
 
-[assembly: MvvmCross.ViewModels.MvxNavigation(typeof(BubblesGame.Mobile.Core.ViewModels.GameSceneViewModel), @"^https://backend\.example\?id=(?<id>\d+)$")]
+[assembly: MvvmCross.ViewModels.MvxNavigation(typeof(BubblesGame.Mobile.Core.ViewModels.GameSceneViewModel), @"^https://backend\.example/?\?id=(?<id>\d+)$")]
 
 namespace BubblesGame.Mobile.Core.ViewModels
 {
