@@ -1,6 +1,6 @@
 // The console screen: prints the page in view (its title, texts, tappable elements numbered, the game board as a
-// grid of bubble states) and carries out the commands: tap N | tap TEXT | bubble X Y | back | menu | resume |
-// link URL. A typed line first answers an open question.
+// grid of bubble states on its scene colour) and carries out the commands: tap N | tap TEXT | bubble X Y | back |
+// menu | resume | link URL. A typed line first answers an open question.
 using System;
 using System.Collections.Generic;
 using System.Linq;
