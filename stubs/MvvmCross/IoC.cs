@@ -25,7 +25,6 @@ namespace MvvmCross
         void RegisterType<TInterface>(Func<TInterface> constructor) where TInterface : class;
         void RegisterType<TFrom, TTo>() where TFrom : class where TTo : class, TFrom;
         void RegisterSingleton<TInterface>(TInterface instance) where TInterface : class;
-        void RegisterSingleton<TInterface>(Func<TInterface> constructor) where TInterface : class;
         void LazyConstructAndRegisterSingleton<TInterface, TType>() where TInterface : class where TType : class, TInterface;
         T Resolve<T>() where T : class;
         object Resolve(Type type);
@@ -65,9 +64,6 @@ namespace MvvmCross
             if (instance == null) throw new ArgumentNullException(nameof(instance));
             Register(typeof(TInterface), () => instance);
         }
-
-        public void RegisterSingleton<TInterface>(Func<TInterface> constructor) where TInterface : class
-            => RegisterLazy(typeof(TInterface), constructor);
 
         public void LazyConstructAndRegisterSingleton<TInterface, TType>() where TInterface : class where TType : class, TInterface
             => RegisterLazy(typeof(TInterface), () => IoCConstruct(typeof(TType)));

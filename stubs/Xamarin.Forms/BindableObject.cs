@@ -167,7 +167,6 @@ namespace Xamarin.Forms
         private bool _applyingBinding;
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public event PropertyChangingEventHandler PropertyChanging;
         public event EventHandler BindingContextChanged;
 
         public object BindingContext
@@ -245,17 +244,8 @@ namespace Xamarin.Forms
             }
             if (Equals(old, value))
                 return;
-            OnPropertyChanging(property.PropertyName);
             property.PropertyChanged?.Invoke(this, old, value);
             OnPropertyChanged(property.PropertyName);
-        }
-
-        public void ClearValue(BindableProperty property)
-        {
-            lock (_values)
-            {
-                _values.Remove(property);
-            }
         }
 
         public void SetBinding(BindableProperty targetProperty, BindingBase binding)
@@ -277,9 +267,6 @@ namespace Xamarin.Forms
 
         protected virtual void OnPropertyChanged(string propertyName = null)
             => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-
-        protected virtual void OnPropertyChanging(string propertyName = null)
-            => PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
     }
 
     internal static class Reflect

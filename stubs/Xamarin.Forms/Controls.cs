@@ -107,30 +107,17 @@ namespace Xamarin.Forms
 
     public class Stepper : View
     {
-        public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(double), typeof(Stepper), 0d, BindingMode.TwoWay);
-        public double Value { get => (double)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
     }
 
     public class Picker : View, IElementConfiguration<Picker>
     {
-        public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(Picker), -1, BindingMode.TwoWay);
-        public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
-
         public IPlatformElementConfiguration<T, Picker> On<T>() where T : IConfigPlatform => new PlatformElementConfiguration<T, Picker>(this);
-    }
-
-    public class Image : View
-    {
-        public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(ImageSource), typeof(Image));
-        public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
     }
 
     public abstract class ImageSource : Element
     {
         public static ImageSource FromFile(string file) => new FileImageSource { File = file };
-        public static ImageSource FromUri(Uri uri) => new UriImageSource { Uri = uri };
-        public static implicit operator ImageSource(string source) =>
-            Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme.StartsWith("http") ? FromUri(uri) : FromFile(source);
+        public static implicit operator ImageSource(string source) => FromFile(source);
     }
 
     public sealed class FileImageSource : ImageSource
@@ -141,21 +128,7 @@ namespace Xamarin.Forms
         public static implicit operator FileImageSource(string file) => new FileImageSource { File = file };
     }
 
-    public sealed class UriImageSource : ImageSource
-    {
-        public Uri Uri { get; set; }
-        public override string ToString() => Uri?.ToString();
-    }
-
-    public class MenuItem : Element
-    {
-        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(MenuItem));
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(MenuItem));
-        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
-        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-    }
-
-    public class ToolbarItem : MenuItem
+    public class ToolbarItem : Element
     {
     }
 

@@ -16,8 +16,6 @@ namespace Xamarin.Forms
         private readonly List<Element> _logicalChildren = new List<Element>();
         private Element _parent;
 
-        public string StyleId { get; set; }
-
         public Element Parent
         {
             get => _parent;
@@ -40,8 +38,6 @@ namespace Xamarin.Forms
                 }
             }
         }
-
-        public IList<Effect> Effects { get; } = new List<Effect>();
 
         protected internal void AddLogicalChild(Element child)
         {
@@ -124,7 +120,6 @@ namespace Xamarin.Forms
         public Rectangle Bounds { get; private set; }
         public double Width => Bounds.Width;
         public double Height => Bounds.Height;
-        public event EventHandler SizeChanged;
 
         // Plain layout: the element takes the bounds it is given and hands them to its children.
         public void Layout(Rectangle bounds)
@@ -132,10 +127,7 @@ namespace Xamarin.Forms
             var resized = bounds.Width != Bounds.Width || bounds.Height != Bounds.Height;
             Bounds = bounds;
             if (resized)
-            {
                 OnSizeAllocated(bounds.Width, bounds.Height);
-                SizeChanged?.Invoke(this, EventArgs.Empty);
-            }
             foreach (var child in LayoutChildren())
                 child.Layout(bounds);
         }

@@ -35,9 +35,7 @@ namespace Xamarin.Forms
 
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
         public FileImageSource Icon { get => (FileImageSource)GetValue(IconProperty); set => SetValue(IconProperty, value); }
-        public IList<ToolbarItem> ToolbarItems { get; } = new List<ToolbarItem>();
         public INavigation Navigation { get; }
-        public bool IsShown => _isShown;
 
         public event EventHandler Appearing;
         public event EventHandler Disappearing;
@@ -317,8 +315,6 @@ namespace Xamarin.Forms
 
         public IAppLinks AppLinks => _appLinks;
 
-        public IReadOnlyList<IAppLinkEntry> RegisteredLinks => _appLinks.Entries.ToList();
-
         public ResourceDictionary Resources
         {
             get => _resources ?? (_resources = new ResourceDictionary());
@@ -369,10 +365,6 @@ namespace Xamarin.Forms
         {
         }
 
-        protected virtual void OnSleep()
-        {
-        }
-
         protected virtual void OnAppLinkRequestReceived(Uri uri)
         {
         }
@@ -381,8 +373,6 @@ namespace Xamarin.Forms
         public void SendStart() => OnStart();
 
         public void SendResume() => OnResume();
-
-        public void SendSleep() => OnSleep();
 
         public void SendOnAppLinkRequestReceived(Uri uri) => OnAppLinkRequestReceived(uri);
 

@@ -38,20 +38,8 @@ namespace Xamarin.Forms
         public static readonly Color Default = new Color(true);
         public static readonly Color Transparent = new Color(1, 1, 1, 0);
         public static readonly Color White = FromHex("#FFFFFF");
-        public static readonly Color Black = FromHex("#000000");
         public static readonly Color Red = FromHex("#FF0000");
         public static readonly Color Blue = FromHex("#0000FF");
-        public static readonly Color Green = FromHex("#008000");
-        public static readonly Color Yellow = FromHex("#FFFF00");
-        public static readonly Color Gray = FromHex("#808080");
-        public static readonly Color Orange = FromHex("#FFA500");
-        public static readonly Color Pink = FromHex("#FFC0CB");
-        public static readonly Color Purple = FromHex("#800080");
-        public static readonly Color Lime = FromHex("#00FF00");
-        public static readonly Color LightBlue = FromHex("#ADD8E6");
-        public static readonly Color Turquoise = FromHex("#40E0D0");
-
-        public static Color FromRgb(int r, int g, int b) => new Color(r / 255.0, g / 255.0, b / 255.0);
 
         public static Color FromHex(string hex)
         {
