@@ -80,13 +80,16 @@ namespace BubblesGame.Tests
                 {
                     var page = app.Screen.Render();
                     Assert.Equal(25, Cells(page, (state, background) => background == 'R').Count);
-                    Assert.Equal(Cells(page, (state, background) => background == 'R'), Cells(page, (state, background) => true).Take(25));
+                    // The red half on top; from round 2 traps swap a bubble of each half to the other player's colour.
+                    Assert.Equal(round == 1, Cells(page, (state, background) => background == 'R').SequenceEqual(Cells(page, (state, background) => true).Take(25)));
                     var order = Cells(page, (state, background) => background == 'B').Concat(Cells(page, (state, background) => background == 'R'));
-                    int[] score = null;
+                    int[] score = Scores(page);
                     foreach (var cell in order)
                     {
+                        var before = score;
                         Burst(app, cell);
                         score = Scores(app.Screen.Render());
+                        Assert.Equal(Board(page)[cell.Y][3 * cell.X + 1] == 'B' ? new[] { before[0] + 1, before[1] } : new[] { before[0], before[1] + 1 }, score);
                         if (score[0] - blueStart == 25 || score[1] - redStart == 25)
                             break;
                     }

@@ -1,13 +1,18 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
+using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using BubblesGame.Mobile.Core.Games;
 using BubblesGame.Mobile.Core.Helpers;
 using BubblesGame.Mobile.Core.Services.Interfaces;
 using MvvmCross;
 using MvvmCross.Forms.Core;
+using Xamarin.Forms;
 using Xunit;
 
 namespace BubblesGame.Tests
@@ -75,6 +80,76 @@ namespace BubblesGame.Tests
             Assert.Equal(2 + 10 * 2, rounds[0].ScoreResult.Score);
             Assert.Equal(2, rounds[0].Round);
             Assert.False(rounds[0].IsGameOver);
+        }
+
+        [Fact]
+        public async Task EndlessKeepsOneClockThroughPausesAndWarnsFiveSecondsBeforeEachRoundEnds()
+        {
+            var game = new EndlessRestoreGame(new Localize());
+            var warned = new ConcurrentQueue<int>();
+            game.TimerUpdate += (s, e) =>
+            {
+                if (e.IsRoundFinishSoon)
+                    warned.Enqueue(e.TotalSeconds);
+            };
+            Device.TimerScale = 0.004;
+            try
+            {
+                var watch = Stopwatch.StartNew();
+                await game.StartNewGameAsync(2, 1);
+                for (var i = 0; i < 4; i++)
+                {
+                    game.PauseGame();
+                    game.ResumeGame();
+                }
+                while (game.IsStarted && watch.Elapsed.TotalSeconds < 20)
+                    await Task.Delay(20);
+
+                Assert.False(game.IsStarted);
+                Assert.True(watch.ElapsedMilliseconds >= 150 * 4 * 0.9, "150 seconds passed in " + watch.ElapsedMilliseconds + " ms");
+                Assert.Equal(new[] { 20, 45, 70, 95, 120, 145 }, warned);
+            }
+            finally
+            {
+                Device.TimerScale = 1;
+            }
+        }
+
+        [Fact]
+        public async Task HiddenScoreFlashesNothingOnAFullBoardAndANewGameCountsAfresh()
+        {
+            var game = new RememberPlaceGame(new Localize());
+            var reds = 0;
+            var finishSoon = new ConcurrentQueue<bool>();
+            game.PlaygroundUpdate += (s, e) =>
+            {
+                if (e.Points != null && e.Points.Any(p => p.State == PlayPointStates.RedNew))
+                    Interlocked.Increment(ref reds);
+            };
+            game.TimerUpdate += (s, e) => finishSoon.Enqueue(e.IsRoundFinishSoon);
+            await game.StartNewGameAsync(4, 3);
+            for (var x = 0; x < 4; x++)
+                for (var y = 0; y < 3; y++)
+                    game.PlayerPlay(x, y);
+            Assert.False(game.IsStarted);
+
+            // The flashes that the taps started come due on a board with no bubble left.
+            await Task.Delay(1300);
+            Interlocked.Exchange(ref reds, 0);
+            Device.TimerScale = 0.1;
+            try
+            {
+                await game.StartNewGameAsync(4, 3);
+                await Task.Delay(500);
+                game.StopGame();
+            }
+            finally
+            {
+                Device.TimerScale = 1;
+            }
+            Assert.Equal(0, reds);
+            Assert.NotEmpty(finishSoon);
+            Assert.DoesNotContain(true, finishSoon);
         }
     }
 }

@@ -22,6 +22,7 @@ namespace BubblesGame.Mobile.Core.Games
         protected int _score;
         protected int _timerSeconds;
         protected bool _isPlaying;
+        private int _timerId;
 
         public bool IsStarted { get; protected set; }
         public event EventHandler<PlaygroundUpdateArgs> PlaygroundUpdate;
@@ -102,9 +103,10 @@ namespace BubblesGame.Mobile.Core.Games
 
         protected void StartTimer(TimeSpan timeSpan, Func<bool> func)
         {
+            var timerId = ++_timerId;
             Device.BeginInvokeOnMainThread(() =>
             {
-                Device.StartTimer(timeSpan, func);
+                Device.StartTimer(timeSpan, () => timerId == _timerId && func());
             });
         }
 

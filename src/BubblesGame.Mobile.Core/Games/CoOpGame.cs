@@ -155,6 +155,8 @@ namespace BubblesGame.Mobile.Core.Games
         {
             var maxArea = h * v;
             var playPointIndex = 0;
+            _firstPlayed = 0;
+            _secondPlayed = 0;
             var result = new PlayPoint[maxArea];
             int pointsPerBlock = maxArea / 2;
             for (int y = 0; y < v; y++)
@@ -186,8 +188,8 @@ namespace BubblesGame.Mobile.Core.Games
             for (int i = 0; i < randunitems; i++)
             {
                 var randomPpint = _random.Next(0, pointsPerBlock);
-                result[randomPpint].Background = Background.Red;
-                result[randomPpint + pointsPerBlock].Background = Background.Blue;
+                result[randomPpint].Background = Background.Blue;
+                result[randomPpint + pointsPerBlock].Background = Background.Red;
                 _playground[result[randomPpint].X, result[randomPpint].Y] = -1;
                 _playground[result[randomPpint + pointsPerBlock].X, result[randomPpint + pointsPerBlock].Y] = -2;
             }

@@ -66,9 +66,14 @@ namespace BubblesGame.Mobile.Core.Games
             frames.Vibration = Vibrations.Touch;
             frames.Sound = GetRandomItemFromList(_pointSoundVariants);
             RunPlaygroundUpdate(frames);
+            var playground = _playground;
             Task.Run(async () =>
             {
                 await Task.Delay(2000);
+                if (playground != _playground)
+                {
+                    return;
+                }
                 _playground[x,y] = 0;
                 var back = new PlaygroundUpdateArgs();
                 back.Points = new[]
@@ -137,7 +142,7 @@ namespace BubblesGame.Mobile.Core.Games
             RunTimerUpdate(new TimerArgs
             {
                 TotalSeconds = _timerSeconds,
-                IsRoundFinishSoon = _timerSeconds % 20 == 0
+                IsRoundFinishSoon = _timerSeconds % 25 == 20
             });
 
 

@@ -143,6 +143,7 @@ namespace BubblesGame.Mobile.Core.Games
             _v = v;
             _playground = new int[h, v];
             _score = 0;
+            _playedCound = 0;
             _timerSeconds = 0;
             _round = 1;
 

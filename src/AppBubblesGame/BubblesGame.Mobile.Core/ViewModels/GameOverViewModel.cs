@@ -168,7 +168,7 @@ namespace BubblesGame.Mobile.Core.ViewModels
                 else
                 {
                     Score = parameter.ScoreResult.Score2.Value;
-                    IsRedWon = true;
+                    IsRedWon = parameter.ScoreResult.Score2.Value > parameter.ScoreResult.Score.Value;
                 }
             }
             else

@@ -6,7 +6,7 @@ namespace BubblesGame.Mobile.Core.CustomControls
 {
     public class ClickableLabel : Label
     {
-        public static BindableProperty OnClickProperty = BindableProperty.Create(nameof(OnClick), typeof(ICommand), typeof(Hyperlink), null, BindingMode.TwoWay);
+        public static BindableProperty OnClickProperty = BindableProperty.Create(nameof(OnClick), typeof(ICommand), typeof(ClickableLabel), null, BindingMode.TwoWay);
 
         public ICommand OnClick
         {

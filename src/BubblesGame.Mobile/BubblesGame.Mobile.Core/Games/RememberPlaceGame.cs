@@ -158,6 +158,7 @@ namespace BubblesGame.Mobile.Core.Games
 
             _playground = new int[_h, _v];
             _score = 0;
+            _playedCound = 0;
             _timerSeconds = 0;
             _round = 1;
 
@@ -217,6 +218,9 @@ namespace BubblesGame.Mobile.Core.Games
             Task.Run(async () =>
             {
                 await Task.Delay(1000);
+                if (IsGameOver())
+                    return;
+
                 var count = _random.Next(1, 3);
 
                 var coordinates = new Tuple<int, int>[count];

@@ -84,9 +84,13 @@ namespace BubblesGame.Mobile.Core.Games
 
             RunPlaygroundUpdate(args);
 
+            var playground = _playground;
             Task.Run(async () =>
             {
                 await Task.Delay(1000);
+                if (playground != _playground)
+                    return;
+
                 _playground[x, y] = (int) PlayPointStates.Empty;
 
                 var actionArgs = new PlaygroundUpdateArgs

@@ -90,9 +90,11 @@ namespace BubblesGame.Mobile.Core.ViewModels
             {
                 Url = parameters.Data[UrlBundleKey];
                 Title = parameters.Data[TitleBundleKey];
-                _inAppUrl = parameters.Data[InAppUrlStringBundleKey] ?? DefaultInAppUrl;
-                if (!string.IsNullOrEmpty(parameters.Data[InAppUrlSegmentStringBundleKey]))
-                    _inAppUrlSegments = new List<string>() { parameters.Data[InAppUrlSegmentStringBundleKey] };
+                parameters.Data.TryGetValue(InAppUrlStringBundleKey, out var inAppUrl);
+                _inAppUrl = inAppUrl ?? DefaultInAppUrl;
+                parameters.Data.TryGetValue(InAppUrlSegmentStringBundleKey, out var inAppUrlSegment);
+                if (!string.IsNullOrEmpty(inAppUrlSegment))
+                    _inAppUrlSegments = new List<string>() { inAppUrlSegment };
             }
 
             base.InitFromBundle(parameters);
