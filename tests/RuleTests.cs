@@ -86,33 +86,38 @@ namespace BubblesGame.Tests
         public async Task EndlessKeepsOneClockThroughPausesAndWarnsFiveSecondsBeforeEachRoundEnds()
         {
             var game = new EndlessRestoreGame(new Localize());
+            var watch = Stopwatch.StartNew();
+            var ticks = new ConcurrentQueue<long>();
             var warned = new ConcurrentQueue<int>();
             game.TimerUpdate += (s, e) =>
             {
+                ticks.Enqueue(watch.ElapsedMilliseconds);
                 if (e.IsRoundFinishSoon)
                     warned.Enqueue(e.TotalSeconds);
             };
-            Device.TimerScale = 0.004;
+            Device.TimerScale = 0.01;
             try
             {
-                var watch = Stopwatch.StartNew();
                 await game.StartNewGameAsync(2, 1);
                 for (var i = 0; i < 4; i++)
                 {
                     game.PauseGame();
                     game.ResumeGame();
                 }
-                while (game.IsStarted && watch.Elapsed.TotalSeconds < 20)
+                while (game.IsStarted && watch.Elapsed.TotalSeconds < 30)
                     await Task.Delay(20);
-
-                Assert.False(game.IsStarted);
-                Assert.True(watch.ElapsedMilliseconds >= 150 * 4 * 0.9, "150 seconds passed in " + watch.ElapsedMilliseconds + " ms");
-                Assert.Equal(new[] { 20, 45, 70, 95, 120, 145 }, warned);
             }
             finally
             {
                 Device.TimerScale = 1;
             }
+
+            Assert.False(game.IsStarted);
+            // A second of the game is 10 ms here: no 20 of them pass in less than 160 ms.
+            var times = ticks.ToArray();
+            Assert.Equal(151, times.Length);
+            Assert.Equal(0, Enumerable.Range(0, times.Length - 20).Count(i => times[i + 20] - times[i] < 160));
+            Assert.Equal(new[] { 20, 45, 70, 95, 120, 145 }, warned);
         }
 
         [Fact]
