@@ -109,7 +109,7 @@ namespace BubblesGame.Tests
             {
                 Assert.Equal(4, app.Run("menu", "tap Settings").Split("] (off)").Length - 1);
                 app.Run("tap Ok", "tap Free Score");
-                app.WaitFor(p => p.Contains("board 5x10"));
+                app.WaitFor(p => p.Contains("board 5x10") && p.Contains("[2] 0\n"));
                 var mark = app.Printed.Length;
                 app.Run("bubble 0 0");
                 app.WaitFor(p => p.Contains("*  o  o  o  o"));

@@ -39,7 +39,7 @@ namespace BubblesGame.Tests
                 Assert.Equal(5, Count(app.Printed, "[sound] RoundFinish.mp3"));
                 Assert.Contains("[ad] rewarded", app.Printed);
                 Assert.Contains("[toast] The next round will be on!", app.Printed);
-                Assert.Contains("[sound] GameOver.mp3", app.Printed);
+                app.WaitFor(p => p.Contains("[sound] GameOver.mp3"));
                 Assert.Contains("Choose the game", app.Run("tap Ok"));
             }
         }
@@ -83,7 +83,7 @@ namespace BubblesGame.Tests
                     // The red half on top; from round 2 traps swap a bubble of each half to the other player's colour.
                     Assert.Equal(round == 1, Cells(page, (state, background) => background == 'R').SequenceEqual(Cells(page, (state, background) => true).Take(25)));
                     var order = Cells(page, (state, background) => background == 'B').Concat(Cells(page, (state, background) => background == 'R'));
-                    int[] score = Scores(page);
+                    var score = Scores(page);
                     foreach (var cell in order)
                     {
                         var before = score;

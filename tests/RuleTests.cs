@@ -153,7 +153,7 @@ namespace BubblesGame.Tests
                 Device.TimerScale = 1;
             }
             Assert.Equal(0, reds);
-            Assert.NotEmpty(finishSoon);
+            Assert.True(finishSoon.Count > 2, "the new game's clock ticked");
             Assert.DoesNotContain(true, finishSoon);
         }
     }

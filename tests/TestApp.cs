@@ -17,6 +17,9 @@ namespace BubblesGame.Tests
         private readonly StringWriter _printed = new StringWriter();
         private readonly TextWriter _console = Console.Out;
 
+        // A test blocks a pool thread while it watches the screen: enough threads keep the app's own work from waiting.
+        static TestApp() => ThreadPool.SetMinThreads(16, 16);
+
         public TestApp(double timerScale = 1, Action<string> beforeStart = null, Uri appLink = null)
         {
             var preferences = Path.Combine(Path.GetTempPath(), "bubbles-tests-" + Guid.NewGuid().ToString("N"));
