@@ -143,7 +143,8 @@ namespace BubblesGame.Tests
                 Start(app, "Turn Based");
                 var page = app.Screen.Render();
                 var reds = Cells(page, (state, background) => state == 'R').Count;
-                Assert.InRange(reds, 1, 2);
+                // One or two at the start, and up to two more each second since.
+                Assert.InRange(reds, 1, 2 + 2 * (45 - Time(page)));
                 var red = Cells(page, (state, background) => state == 'R').First();
                 Burst(app, red);
                 Assert.Equal(1, Scores(app.Screen.Render())[0]);
