@@ -83,15 +83,15 @@ namespace BubblesGame.Mobile.Core.Games
         {
             var playPointIndex = 0;
             var result = new PlayPoint[h * v];
-            for (int y = 0; y < h; y++)
+            for (int x = 0; x < h; x++)
             {
-                for (int x = 0; x < v; x++)
+                for (int y = 0; y < v; y++)
                 {
-                    _playground[y, x] = DefaultPlayPointState;
+                    _playground[x, y] = DefaultPlayPointState;
                     result[playPointIndex] = new PlayPoint
                     {
-                        X = y,
-                        Y = x,
+                        X = x,
+                        Y = y,
                         State = PlayPointStates.New,
                         Background = Background.Transparent
                     };
@@ -128,7 +128,7 @@ namespace BubblesGame.Mobile.Core.Games
 
         public abstract Task<AnimationFrame[]> LoadStartAnimationAsync(int h, int v);
 
-        public virtual AnimationFrame[] GetTurnoutAnimation(int h, int v, Background clearBackground, Background selecteBackground)
+        public virtual AnimationFrame[] GetTurnoutAnimation(int h, int v, Background clearBackground, Background selectedBackground)
         {
             int timeRate = 120;
             AnimationFrame[] result = new AnimationFrame[v + 2];
@@ -153,7 +153,7 @@ namespace BubblesGame.Mobile.Core.Games
                         {
                             X = j,
                             Y = 0,
-                            Background = selecteBackground
+                            Background = selectedBackground
                         };
 
                         result[i].Points[j + h] = new PlayPoint
@@ -177,7 +177,7 @@ namespace BubblesGame.Mobile.Core.Games
                         {
                             X = j,
                             Y = i - 1,
-                            Background = selecteBackground
+                            Background = selectedBackground
                         };
                         result[i].Points[j + h] = new PlayPoint
                         {
@@ -227,7 +227,7 @@ namespace BubblesGame.Mobile.Core.Games
             return result;
         }
 
-        public virtual AnimationFrame[] GetExplosionAnimation(int h, int v, Background clearBackground, Background selecteBackground)
+        public virtual AnimationFrame[] GetExplosionAnimation(int h, int v, Background clearBackground, Background selectedBackground)
         {
             var explosionStates = new List<PlayPointStates>
             {
@@ -240,7 +240,7 @@ namespace BubblesGame.Mobile.Core.Games
                  PlayPointStates.BlueBursted2,
                 PlayPointStates.BlueNew,
             };
-            var koeficentBgs = new List<Background>
+            var explosionBackgrounds = new List<Background>
             {
                 Background.Blue,
                 Background.Green,
@@ -269,7 +269,7 @@ namespace BubblesGame.Mobile.Core.Games
                 for (var j = 0; j < result[i].Points.Length; j++)
                 {
                     result[i].Points[j].State = GetRandomItemFromList(explosionStates);
-                    result[i].Points[j].Background = GetRandomItemFromList(koeficentBgs);
+                    result[i].Points[j].Background = GetRandomItemFromList(explosionBackgrounds);
                     result[i].Points[j].X = _random.Next(0, h);
                     result[i].Points[j].Y = _random.Next(0, v);
                 }

@@ -176,22 +176,22 @@ namespace BubblesGame.Mobile.Core.Games
                 }
             }
 
-            var randunitems = 0;
+            var randomItemCount = 0;
             if (round == 2)
             {
-                randunitems = _random.Next(1, 2);
+                randomItemCount = _random.Next(1, 2);
             }
             if (round == 3)
             {
-                randunitems = _random.Next(3, 5);
+                randomItemCount = _random.Next(3, 5);
             }
-            for (int i = 0; i < randunitems; i++)
+            for (int i = 0; i < randomItemCount; i++)
             {
-                var randomPpint = _random.Next(0, pointsPerBlock);
-                result[randomPpint].Background = Background.Blue;
-                result[randomPpint + pointsPerBlock].Background = Background.Red;
-                _playground[result[randomPpint].X, result[randomPpint].Y] = -1;
-                _playground[result[randomPpint + pointsPerBlock].X, result[randomPpint + pointsPerBlock].Y] = -2;
+                var randomPoint = _random.Next(0, pointsPerBlock);
+                result[randomPoint].Background = Background.Blue;
+                result[randomPoint + pointsPerBlock].Background = Background.Red;
+                _playground[result[randomPoint].X, result[randomPoint].Y] = -1;
+                _playground[result[randomPoint + pointsPerBlock].X, result[randomPoint + pointsPerBlock].Y] = -2;
             }
             return result;
         }

@@ -49,12 +49,12 @@ namespace BubblesGame.Mobile.Core.Games
 
         public override void PlayerPlay(int x, int y)
         {
-            if(_playground[x,y] == 1)
+            if(_playground[x,y] == PlayedPlayPointState)
             {
                 return;
             }
 
-            _playground[x,y] = 1;
+            _playground[x,y] = PlayedPlayPointState;
             _score++;
 
             var frames = new PlaygroundUpdateArgs();
@@ -74,7 +74,7 @@ namespace BubblesGame.Mobile.Core.Games
                 {
                     return;
                 }
-                _playground[x,y] = 0;
+                _playground[x,y] = DefaultPlayPointState;
                 var back = new PlaygroundUpdateArgs();
                 back.Points = new[]
                 {
@@ -171,16 +171,16 @@ namespace BubblesGame.Mobile.Core.Games
                 }
                 else
                 {
-                    var backgrouundColor = GetRandomItemFromList(_sceneBgVariants);
-                    while (backgrouundColor == _previousSceneColor)
+                    var backgroundColor = GetRandomItemFromList(_sceneBgVariants);
+                    while (backgroundColor == _previousSceneColor)
                     {
-                        backgrouundColor = GetRandomItemFromList(_sceneBgVariants);
+                        backgroundColor = GetRandomItemFromList(_sceneBgVariants);
                     }
-                    _previousSceneColor = backgrouundColor;
+                    _previousSceneColor = backgroundColor;
                     RunPlaygroundUpdate(new PlaygroundUpdateArgs
                     {
                         ScoreResult = new ScoreResult { Score = _score },
-                        SceneBackground =  backgrouundColor
+                        SceneBackground =  backgroundColor
                     });
                 }
             }

@@ -33,7 +33,7 @@ namespace BubblesGame.Mobile.Core.Games
             Background.Purple
         };
         Background _previousSceneColor;
-        int _playedCound;
+        int _playedCount;
 
         public FreeModeGame(ILocalizeService localizeService) : base(localizeService)
         {
@@ -50,14 +50,14 @@ namespace BubblesGame.Mobile.Core.Games
 
         public override async void PlayerPlay(int x, int y)
         {
-            if (_playground[x, y] == 1)
+            if (_playground[x, y] == PlayedPlayPointState)
             {
                 return;
             }
 
-            _playground[x, y] = 1;
+            _playground[x, y] = PlayedPlayPointState;
             _score++;
-            _playedCound++;
+            _playedCount++;
 
             var frames = new PlaygroundUpdateArgs();
             frames.Points = new[]
@@ -71,7 +71,7 @@ namespace BubblesGame.Mobile.Core.Games
 
             if (IsRoundFinished())
             {
-                _playedCound = 0;
+                _playedCount = 0;
                 _round++;
                 var isGameOver = _round == 7;
                 _score += 10 * _round;
@@ -98,17 +98,17 @@ namespace BubblesGame.Mobile.Core.Games
                     await Task.Delay(500);
 
                     var completelyNewFrame = GetNewPlayground(_h, _v);
-                    var backgrouundColor = GetRandomItemFromList(_sceneBgVariants);
-                    while (backgrouundColor == _previousSceneColor)
+                    var backgroundColor = GetRandomItemFromList(_sceneBgVariants);
+                    while (backgroundColor == _previousSceneColor)
                     {
-                        backgrouundColor = GetRandomItemFromList(_sceneBgVariants);
+                        backgroundColor = GetRandomItemFromList(_sceneBgVariants);
                     }
-                    _previousSceneColor = backgrouundColor;
+                    _previousSceneColor = backgroundColor;
                     RunPlaygroundUpdate(new PlaygroundUpdateArgs
                     {
                         Points = completelyNewFrame,
                         ScoreResult = new ScoreResult { Score = _score },
-                        SceneBackground = backgrouundColor
+                        SceneBackground = backgroundColor
                     });
                 }
             }
@@ -120,7 +120,7 @@ namespace BubblesGame.Mobile.Core.Games
             {
                 for (int j = 0; j < _v; j++)
                 {
-                    if (_playground[i, j] == 0)
+                    if (_playground[i, j] == DefaultPlayPointState)
                     {
                         return false;
                     }
@@ -143,7 +143,7 @@ namespace BubblesGame.Mobile.Core.Games
             _v = v;
             _playground = new int[h, v];
             _score = 0;
-            _playedCound = 0;
+            _playedCount = 0;
             _timerSeconds = 0;
             _round = 1;
 
@@ -183,7 +183,7 @@ namespace BubblesGame.Mobile.Core.Games
                 RunTimerUpdate(new TimerArgs
                 {
                     TotalSeconds = _timerSeconds,
-                    IsRoundFinishSoon = ((_playedCound + 10) > (_h * _v))
+                    IsRoundFinishSoon = ((_playedCount + 10) > (_h * _v))
                 });
             }
             return _isPlaying;

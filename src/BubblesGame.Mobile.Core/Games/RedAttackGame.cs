@@ -50,11 +50,11 @@ namespace BubblesGame.Mobile.Core.Games
             if (_playground[x, y] == (int)PlayPointStates.Played)
                 return;
 
-            bool targetHints = false;
+            bool isTarget = false;
             if (_playground[x, y] == RedPlayPointState)
             {
                 _score++;
-                targetHints = true;
+                isTarget = true;
             }
             else
             {
@@ -71,15 +71,15 @@ namespace BubblesGame.Mobile.Core.Games
                     {
                         X = x,
                         Y = y,
-                        State = GetRandomItemFromList(targetHints ? _redPointStateVariants : _pointStateVariants)
+                        State = GetRandomItemFromList(isTarget ? _redPointStateVariants : _pointStateVariants)
                     }
                 },
                 ScoreResult = new ScoreResult
                 {
                     Score = _score
                 },
-                Vibration = targetHints ? Vibrations.PlayerRightChoice : Vibrations.PlayerMistake,
-                Sound = targetHints ? GetRandomItemFromList(_pointSoundVariants) : Sounds.BurstedIncorect,
+                Vibration = isTarget ? Vibrations.PlayerRightChoice : Vibrations.PlayerMistake,
+                Sound = isTarget ? GetRandomItemFromList(_pointSoundVariants) : Sounds.BurstedIncorect,
             };
 
             RunPlaygroundUpdate(args);
@@ -208,21 +208,21 @@ namespace BubblesGame.Mobile.Core.Games
             var points = new PlayPoint[count];
             for (var i = 0; i < count; i++)
             {
-                var randomI = _random.Next(0, _h);
+                var randomX = _random.Next(0, _h);
                 var randomY = _random.Next(0, _v);
 
-                while (_playground[randomI, randomY] == (int)PlayPointStates.Played)
+                while (_playground[randomX, randomY] == (int)PlayPointStates.Played)
                 {
-                    randomI = _random.Next(0, _h);
+                    randomX = _random.Next(0, _h);
                     randomY = _random.Next(0, _v);
                 }
 
-                _playground[randomI, randomY] = RedPlayPointState;
+                _playground[randomX, randomY] = RedPlayPointState;
 
                 points[i] = new PlayPoint
                 {
                     State = PlayPointStates.RedNew,
-                    X = randomI,
+                    X = randomX,
                     Y = randomY
                 };
             }

@@ -33,7 +33,7 @@ namespace BubblesGame.Mobile.Core.Games
             Sounds.Bursted, Sounds.Bursted2
         };
 
-        private int _playedCound;
+        private int _playedCount;
         private Background _previousSceneColor;
 
         public override int Id => 5;
@@ -58,14 +58,14 @@ namespace BubblesGame.Mobile.Core.Games
             if (_playground[x, y] == (int) PlayPointStates.Played)
                 return;
 
-            _playedCound++;
+            _playedCount++;
 
-            var targetHints = false;
+            var isTarget = false;
             var isWrong = false;
             if (_playground[x, y] == SnuffedOutPointState)
             {
                 _score++;
-                targetHints = true;
+                isTarget = true;
             }
             else
             {
@@ -81,7 +81,7 @@ namespace BubblesGame.Mobile.Core.Games
 
             var sound = Sounds.BurstedIncorect;
             var state = GetRandomItemFromList(_pointStateVariants);
-            if (targetHints && !isWrong)
+            if (isTarget && !isWrong)
             {
                 sound = GetRandomItemFromList(_pointSoundVariants);
                 state = GetRandomItemFromList(_bluePointStateVariants);
@@ -106,7 +106,7 @@ namespace BubblesGame.Mobile.Core.Games
                 {
                     Score = _score
                 },
-                Vibration = targetHints ? Vibrations.PlayerRightChoice : Vibrations.PlayerMistake,
+                Vibration = isTarget ? Vibrations.PlayerRightChoice : Vibrations.PlayerMistake,
                 Sound = sound,
                 Toast = isWrong ? _localizeService.Translate("GameRememberPlace_DontTouchRed") : string.Empty
             };
@@ -137,7 +137,7 @@ namespace BubblesGame.Mobile.Core.Games
             {
                 for (int j = 0; j < _v; j++)
                 {
-                    if (_playground[i, j] != 1) return false;
+                    if (_playground[i, j] != (int) PlayPointStates.Played) return false;
                 }
             }
 
@@ -158,7 +158,7 @@ namespace BubblesGame.Mobile.Core.Games
 
             _playground = new int[_h, _v];
             _score = 0;
-            _playedCound = 0;
+            _playedCount = 0;
             _timerSeconds = 0;
             _round = 1;
 
@@ -207,7 +207,7 @@ namespace BubblesGame.Mobile.Core.Games
             RunTimerUpdate(new TimerArgs
             {
                 TotalSeconds = _timerSeconds,
-                IsRoundFinishSoon = _playedCound + 10 > _h * _v
+                IsRoundFinishSoon = _playedCount + 10 > _h * _v
             });
 
             return _isPlaying;

@@ -53,11 +53,11 @@ namespace BubblesGame.Mobile.Core.Games
             if (_playground[x, y] == (int) PlayPointStates.Played)
                 return;
 
-            var targetHints = false;
+            var isTarget = false;
             if (_playground[x, y] == SuperPlayPointState)
             {
                 _score += _random.Next(1, 10);
-                targetHints = true;
+                isTarget = true;
             }
 
             _playground[x, y] = (int) PlayPointStates.Played;
@@ -71,15 +71,15 @@ namespace BubblesGame.Mobile.Core.Games
                     {
                         X = x,
                         Y = y,
-                        State = targetHints ? PlayPointStates.BlueBursted : GetRandomItemFromList(_pointStateVariants)
+                        State = isTarget ? PlayPointStates.BlueBursted : GetRandomItemFromList(_pointStateVariants)
                     }
                 },
                 ScoreResult = new ScoreResult
                 {
                     Score = _score
                 },
-                Vibration = targetHints ? Vibrations.PlayerMistake : Vibrations.PlayerRightChoice,
-                Sound = targetHints ? Sounds.Bursted3 : GetRandomItemFromList(_pointSoundVariants),
+                Vibration = isTarget ? Vibrations.PlayerMistake : Vibrations.PlayerRightChoice,
+                Sound = isTarget ? Sounds.Bursted3 : GetRandomItemFromList(_pointSoundVariants),
             };
 
             RunPlaygroundUpdate(args);
