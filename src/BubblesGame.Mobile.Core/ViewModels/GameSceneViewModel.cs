@@ -58,11 +58,11 @@ namespace BubblesGame.Mobile.Core.ViewModels
 
         private bool _runOnce;
 
-        private bool _isIntialLoad;
+        private bool _isInitialLoad;
 
         private bool _gameWatchAdRunOnce;
 
-        private static bool _isAdRewerdedFirstTimePlay;
+        private static bool _isAdRewardedFirstTimePlay;
 
         private static int _adLaunchCount;
 
@@ -201,7 +201,7 @@ namespace BubblesGame.Mobile.Core.ViewModels
 
         public bool WillShowInterstitialAd => IsShowAds && _adLaunchCount % LaunchAdForEveryN == 0;
 
-        public bool WillShowRewerdedAd => IsShowAds && _isAdRewerdedFirstTimePlay;
+        public bool WillShowRewardedAd => IsShowAds && _isAdRewardedFirstTimePlay;
 
         public GameSceneViewModel(
             ILocalizeService localizeService,
@@ -257,7 +257,7 @@ namespace BubblesGame.Mobile.Core.ViewModels
             }
 
             var score = 0;
-            if (WillShowRewerdedAd)
+            if (WillShowRewardedAd)
             {
                 Game.PauseGame();
                 try
@@ -272,7 +272,7 @@ namespace BubblesGame.Mobile.Core.ViewModels
                 Game.ResumeGame();
             }
 
-            _isAdRewerdedFirstTimePlay = !_isAdRewerdedFirstTimePlay;
+            _isAdRewardedFirstTimePlay = !_isAdRewardedFirstTimePlay;
 
             if (!IsShowAds)
             {
@@ -310,7 +310,7 @@ namespace BubblesGame.Mobile.Core.ViewModels
 
             if (!_gameWatchAdRunOnce)
             {
-                if (e.IsRoundFinishSoon && WillShowRewerdedAd)
+                if (e.IsRoundFinishSoon && WillShowRewardedAd)
                 {
                     _gameWatchAdRunOnce = true;
                     DoShowToast(_localizeService.Translate("Game_WatchAd"));
@@ -351,9 +351,9 @@ namespace BubblesGame.Mobile.Core.ViewModels
 
         private void Game_PlaygroundUpdate(object sender, PlaygroundUpdateArgs e)
         {
-            if (_isIntialLoad)
+            if (_isInitialLoad)
             {
-                _isIntialLoad = false;
+                _isInitialLoad = false;
                 _userDialogs.HideLoading();
             }
 
@@ -509,7 +509,7 @@ namespace BubblesGame.Mobile.Core.ViewModels
                         _runOnce = true;
 
                         _userDialogs.ShowLoading("");
-                        _isIntialLoad = true;
+                        _isInitialLoad = true;
 
                         var h = (int)(args.Width / 63);
                         var v = (int)(args.Height / 63);

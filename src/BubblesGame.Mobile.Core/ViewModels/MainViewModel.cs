@@ -28,7 +28,7 @@ namespace BubblesGame.Mobile.Core.ViewModels
 
         private readonly IMvxLog _mvxLog;
 
-        private readonly IGameManager _gameFabric;
+        private readonly IGameManager _gameManager;
 
         private readonly IAppStore _appStore;
 
@@ -61,7 +61,7 @@ namespace BubblesGame.Mobile.Core.ViewModels
             IAppSettings appSettings,
             INotificationManager notificationManager,
             IMvxLog mvxLog,
-            IGameManager gameFabric,
+            IGameManager gameManager,
             IAppStore appStore)
         {
             _navigationService = navigationService;
@@ -70,7 +70,7 @@ namespace BubblesGame.Mobile.Core.ViewModels
             _appSettings = appSettings;
             _appManager = appManager;
             _mvxLog = mvxLog;
-            _gameFabric = gameFabric;
+            _gameManager = gameManager;
             _appStore = appStore;
         }
 
@@ -80,7 +80,7 @@ namespace BubblesGame.Mobile.Core.ViewModels
 
             IsBusy = true;
 
-            Games = _gameFabric.GetAll();
+            Games = _gameManager.GetAll();
 
             await CommonNavigation.NavigateToLastDeepLink();
 

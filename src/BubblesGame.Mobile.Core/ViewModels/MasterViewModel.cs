@@ -44,7 +44,7 @@ namespace BubblesGame.Mobile.Core.ViewModels
 
         public MasterViewModel(IMvxNavigationService navigationService, ILocalizeService localizeService,
             IUserDialogs userDialogs, IAppSettings settings, IAppManager appManager, IAppSettings appSettings,
-            CommonNavigation commonNavigation, DrawerManager drawerManager, IAppStore storeReview,
+            CommonNavigation commonNavigation, DrawerManager drawerManager, IAppStore appStore,
             IFeedbackRepository feedbackRepository, IShare share, INotificationManager notificationManager)
         {
             _navigationService = navigationService;
@@ -54,7 +54,7 @@ namespace BubblesGame.Mobile.Core.ViewModels
             _appSettings = appSettings;
             _appManager = appManager;
             _drawerManager = drawerManager;
-            _appStore = storeReview;
+            _appStore = appStore;
             _feedbackRepository = feedbackRepository;
             _share = share;
             _notificationManager = notificationManager;

@@ -153,18 +153,18 @@ namespace BubblesGame.Mobile.Core.ViewModels
                 if (string.IsNullOrEmpty(inAppUrlSegment))
                     continue;
 
-                var Values = MatchNamedCaptures(inAppUrlSegment, url);
+                var values = MatchNamedCaptures(inAppUrlSegment, url);
 
-                if (Values.Any())
-                    return Values;
+                if (values.Any())
+                    return values;
             }
 
             return new Dictionary<string, string>();
         }
 
-        public static Dictionary<string, string> MatchNamedCaptures(string reqex, string input)
+        public static Dictionary<string, string> MatchNamedCaptures(string regex, string input)
         {
-            var matchNamedCaptureToDic = new Regex(reqex);
+            var matchNamedCaptureToDic = new Regex(regex);
             var namedCaptureDictionary = new Dictionary<string, string>();
             var groups = matchNamedCaptureToDic.Match(input).Groups;
             foreach (string groupName in matchNamedCaptureToDic.GetGroupNames())
